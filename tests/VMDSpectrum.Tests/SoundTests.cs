@@ -128,6 +128,11 @@ namespace VMDSpectrum.Tests
             Assert.Equal(0.5, buf.Buffer[25], 3);
             Assert.Equal(-0.5, buf.Buffer[75], 3);
             Assert.Equal(buf.Buffer[37], buf.Buffer[43937], 3);
+            using (TestForm form = new TestForm())
+            {
+                form.Open(path);
+                Assert.Equal("VMDSpectrum - sound.wav", form.Text);
+            }
 
             double[] freq = new double[1000];
             double[] amp = new double[1000];
