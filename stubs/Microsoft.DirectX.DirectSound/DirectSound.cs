@@ -85,16 +85,7 @@ namespace Microsoft.DirectX.DirectSound
                 m_format.BlockAlign = (short)f.BlockAlign;
                 m_format.BitsPerSample = (short)f.BitsPerSample;
                 m_data = new byte[reader.Length];
-                int read = 0;
-                while (read < m_data.Length)
-                {
-                    int n = reader.Read(m_data, read, m_data.Length - read);
-                    if (n <= 0)
-                    {
-                        throw new FormatException("WAV data ends early");
-                    }
-                    read += n;
-                }
+                reader.Read(m_data, 0, m_data.Length);
             }
         }
 
