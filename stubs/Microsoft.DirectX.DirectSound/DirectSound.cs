@@ -111,8 +111,16 @@ namespace Microsoft.DirectX.DirectSound
             return result;
         }
 
+        /// <summary>
+        /// Like a sound buffer, EntireBuffer starts the write at the buffer's start whatever the
+        /// offset.
+        /// </summary>
         public void Write(int bufferStartingLocation, Array data, LockFlag flag)
         {
+            if (flag == LockFlag.EntireBuffer)
+            {
+                bufferStartingLocation = 0;
+            }
             byte[] bytes = new byte[Buffer.ByteLength(data)];
             Buffer.BlockCopy(data, 0, bytes, 0, bytes.Length);
             for (int i = 0; i < bytes.Length; i++)

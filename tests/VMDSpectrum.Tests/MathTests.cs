@@ -82,8 +82,10 @@ namespace VMDSpectrum.Tests
             double[] mixed = low.Zip(high, (a, b) => a + b).ToArray();
             FFT fft = new FFT(64);
 
-            Near(low, fft.LPF((double[])mixed.Clone(), 64, 10));
-            Near(high, fft.HPF((double[])mixed.Clone(), 64, 10));
+            double[] kept = (double[])mixed.Clone();
+            Near(low, fft.LPF(mixed, 64, 10));
+            Near(high, fft.HPF(mixed, 64, 10));
+            Assert.Equal(kept, mixed);
         }
 
         [Fact]
@@ -98,12 +100,14 @@ namespace VMDSpectrum.Tests
             double[] circular = FFT.AutoCorrelation_Periodic(periodic, true, new FFT(64));
             Assert.Equal(1, circular[8], 9);
             Assert.Equal(-1, circular[4], 9);
+            Assert.Equal(Sine(64, 8), periodic);
 
             double[] src = Sine(4196, 300);
             double[] crossed = FFT.WaveCrossing(src, 1024, 256);
             Assert.Equal(src.Length, crossed.Length);
             Assert.Equal(src.Skip(4096), crossed.Skip(4096));
             Assert.Null(FFT.WaveCrossing(new double[100], 1024, 256));
+            Assert.Equal(src.Length, FFT.WaveCrossing(src, 1024, 1024).Length);
         }
 
         [Fact]

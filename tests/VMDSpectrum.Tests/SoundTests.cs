@@ -50,6 +50,11 @@ namespace VMDSpectrum.Tests
             buf.CurrentPosition = 3000;
             Assert.True(buf.IsEndPosition);
             Assert.False(buf.Read());
+            // The last window holds the last 952 frames, then zeros.
+            buf.CurrentPosition = 2048;
+            Assert.True(buf.Read());
+            Assert.Equal(2999 * Unit, buf.Left[951], 12);
+            Assert.Equal(0, buf.Right[1023]);
 
             Assert.True(buf.ReadAll());
             Assert.Equal(3000, buf.Buffer.Length);
@@ -85,7 +90,13 @@ namespace VMDSpectrum.Tests
             Assert.True(buf.SaveFile(saved));
 
             NormalizeSoundBuffer again = Open(saved);
+            // An edited second window goes back to its own place, and only up to the end.
+            Assert.True(again.Read());
+            Assert.True(again.Read());
+            again.Buffer[0] = 0.75;
+            again.UpdateBuffer();
             Assert.True(again.ReadAll());
+            Assert.Equal(0.75, again.Buffer[1024], 4);
             Assert.Equal(2000, again.Count);
             Assert.Equal(0.25, again.Buffer[0], 4);
             Assert.Equal(-0.5, again.Buffer[1], 4);
@@ -100,8 +111,10 @@ namespace VMDSpectrum.Tests
             buf.ReadAll();
             buf.Left[3] = 0.5;
             buf.Right[3] = -0.25;
+            buf.Left[2] = 1.5;
             buf.UpdateBuffer();
             Assert.True(buf.ReadAll());
+            Assert.Equal(1.0, buf.Left[2], 12);
             Assert.Equal(0.5, buf.Left[3], 4);
             Assert.Equal(-0.25, buf.Right[3], 4);
             Assert.Equal(0.125, buf.Buffer[3], 4);
@@ -152,6 +165,7 @@ namespace VMDSpectrum.Tests
 
             tone.SetWave(new double[] { 0.5, -0.5 }, 1500, true);
             Assert.Equal(1502, tone.BufferLength);
+            Assert.Equal(new short[] { 0, 16383, -16383 }, tone.Buffer.Read(2998, typeof(short), LockFlag.None, 3));
         }
 
         [Fact]

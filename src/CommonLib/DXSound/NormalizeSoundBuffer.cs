@@ -133,6 +133,8 @@ namespace CommonLib.DXSound
         protected int m_bufferSize = 0;
         protected int m_moveSize = 0;
         protected int m_curPosition = 0;
+        // The position of the window last read, which UpdateBuffer writes back to.
+        protected int m_readPosition = 0;
 
         /// <summary>
         /// Defaults to a window of 1024 samples that advances by 1024.
@@ -332,10 +334,15 @@ namespace CommonLib.DXSound
             }
 
             bool isCompleted = false;
+            // A window that runs past the end reads the remaining frames and is padded with 0.
+            int length = Math.Min(this.m_bufferSize, this.Count - this.CurrentPosition);
+            Array.Clear(this.Left, length, this.m_bufferSize - length);
+            Array.Clear(this.Right, length, this.m_bufferSize - length);
 
             try
             {
-                this.InnerReadBuffer(this.CurrentPosition, this.m_bufferSize, ref this.Buffer, ref this.Left, ref this.Right);
+                this.InnerReadBuffer(this.CurrentPosition, length, ref this.Buffer, ref this.Left, ref this.Right);
+                this.m_readPosition = this.CurrentPosition;
                 this.MoveNext();
                 isCompleted = true;
             }
@@ -368,37 +375,39 @@ namespace CommonLib.DXSound
         public void UpdateBuffer()
         {
             byte[] writeBuffer = null;
-            // Buffer is clamped to [-1, 1] before conversion. For stereo, Left and Right are
-            // written unclamped.
+            // Buffer, Left and Right are clamped to [-1, 1] before conversion. For stereo, Left
+            // and Right are written.
             BufferConvertHelper.Normalize(this.Buffer);
+            BufferConvertHelper.Normalize(this.Left);
+            BufferConvertHelper.Normalize(this.Right);
 
             switch (BufferConvertHelper.GetBufferType(this.m_buf))
             {
                 case BufferConvertHelper.BufferType.ByteMonaural:
                     writeBuffer = BufferConvertHelper.BufferizeByte(this.Buffer);
-                    // Always writes from byte 0, so the window is written to the start of the
-                    // sound whatever the current position.
-                    this.m_buf.Write(0, writeBuffer, LockFlag.EntireBuffer);
                     break;
 
                 case BufferConvertHelper.BufferType.ByteStereo:
                     writeBuffer = BufferConvertHelper.BufferizeByte(this.Left, this.Right);
-                    this.m_buf.Write(0, writeBuffer, LockFlag.EntireBuffer);
                     break;
 
                 case BufferConvertHelper.BufferType.ShortMonaural:
                     writeBuffer = BufferConvertHelper.ShortsToBytes(BufferConvertHelper.BufferizeShort(this.Buffer));
-                    this.m_buf.Write(0, writeBuffer, LockFlag.EntireBuffer);
                     break;
 
                 case BufferConvertHelper.BufferType.ShortStereo:
                     writeBuffer = BufferConvertHelper.ShortsToBytes(BufferConvertHelper.BufferizeShort(this.Left, this.Right));
-                    this.m_buf.Write(0, writeBuffer, LockFlag.EntireBuffer);
                     break;
 
                 default:
                     throw new Exception();
             }
+
+            // The window goes back where it was read; a window past the end writes only the frames
+            // inside the sound.
+            int begin = this.m_readPosition * this.UnitByteSize;
+            Array.Resize(ref writeBuffer, Math.Min(writeBuffer.Length, this.m_buf.Caps.BufferBytes - begin));
+            this.m_buf.Write(begin, writeBuffer, LockFlag.None);
         }
         #endregion
 

@@ -136,7 +136,7 @@ namespace CommonLib.DXSound
             }
             int startPos = offset * this.Format.BlockAlign;
 
-            m_buffer.Write(startPos, waveDataForBuffer, LockFlag.EntireBuffer);
+            m_buffer.Write(startPos, waveDataForBuffer, LockFlag.None);
         }
 
         /// <summary>

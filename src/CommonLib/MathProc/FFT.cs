@@ -460,10 +460,10 @@ namespace CommonLib.MathProc
 			Int32 len = src.Length;
 			// Cutoff bin index; with Fs 44100, Fc 1000 and len 1024 it is 23.
 			Int32 m = (Int32)(Fc * len / Fs);
-			Int32 n = len - m - 1;
+			Int32 n = Math.Min( len - m, len - 1 );
 
-			fft.Translation( src );
-			// Clears bins m through len-m-1, so the bins below the cutoff and their mirrored
+			fft.Translation( (double2[])src.Clone() );
+			// Clears bins m through len-m, so the bins below the cutoff and their mirrored
 			// negative-frequency partners are kept.
 			for( Int32 i = m; i <= n; i++ )
 			{
@@ -484,10 +484,10 @@ namespace CommonLib.MathProc
 		{
 			Int32 len = src.Length;
 			Int32 m = (Int32)(Fc * len / Fs);
-			Int32 n = len - m - 1;
+			Int32 n = len - m;
 
-			fft.Translation( src );
-			// Clears DC up to bin m and the mirrored top bins, so only the middle band stays.
+			fft.Translation( (double2[])src.Clone() );
+			// Clears DC up to bin m and their mirrored top bins, so only the middle band stays.
 			for( Int32 i = 0; i <= m; i++ )
 			{
 				fft.Real[i] = 0;
@@ -597,7 +597,7 @@ namespace CommonLib.MathProc
 			 * ifft( |fft(x(n))|^2 ) でよいようだ。
 
 			 */
-			fft.Translation( src );
+			fft.Translation( (double2[])src.Clone() );
 			fft.AbsoluteHalfCut = false;
 			fft.TranslationInverse( fft.Absolute2() );
 
@@ -746,13 +746,13 @@ namespace CommonLib.MathProc
 
 			}
 
-			i = Math.Min( fftSize, moveSize );
+			i = Math.Min( fftSize / 2, moveSize );
 
 			for( Int32 j = 0; j < i; j++ )
 			{
 
-				// Adds the windowed raw start and end samples back in; wf[i + j] must stay inside
-				// fftSize, which limits moveSize against fftSize.
+				// Adds the windowed raw start and end samples back in; i is at most half of fftSize,
+				// so wf[i + j] stays inside it.
 				ret[j] += a[j] * wf[i + j];
 
 				ret[end - j - 1] += b[fftSize - j - 1] * wf[i - j - 1];
