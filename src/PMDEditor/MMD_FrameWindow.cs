@@ -128,6 +128,10 @@ namespace PMDEditor
 				// NodeList is what gets measured.
 				NodeNameList = GetNodeNameList( NodeList ) ;
 				BoneToNodeList = GetBoneToNodeList( NodeList );
+				if( BoneToNodeCount == 0 )
+				{
+					BoneToNodeList.Add( new BoneToNode() );
+				}
 				count = NodeNameList.Count ;
 				for( int i = 0 ; i < count ; ++i )
 				{

@@ -77,7 +77,7 @@ namespace PMDEditor
 
         public void FromFile(string path)
         {
-            using (BinaryReader reader = new BinaryReader(new FileStream(path, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read)))
             {
                 // The whole file is read into memory, and its length is cast to int.
                 int length = (int)reader.BaseStream.Length;

@@ -525,10 +525,11 @@ namespace VMDSpectrum
                 }
 
                 bool flag = false;
-                // The old buffer and path are cleared first, so a failed open never leaves the
-                // previous file still selected.
+                // The old buffer, path and enabled state are cleared first, so a failed open never
+                // leaves the previous file still selected.
                 m_buf = null;
                 m_openPath = "";
+                EnableExecState(false);
                 try
                 {
                     m_buf = new NormalizeSoundBuffer(path, m_manager);
@@ -771,8 +772,7 @@ namespace VMDSpectrum
                 try
                 {
                     m_bandCount = int.Parse(txtBandCount.Text);
-                    // Zero bands passes this check.
-                    if (m_bandCount < 0)
+                    if (m_bandCount <= 0)
                     {
                         throw new Exception();
                     }
@@ -1232,7 +1232,7 @@ namespace VMDSpectrum
                 //フレームが同じで途中で分割されている時の対策
                 int count = end + 1;
                 // If every key up to the list's end shares end_frame, no break happens. In that
-                // case end keeps its clamped value and the chunk stops at the end of the list.
+                // case the chunk runs to the end of the list.
                 for (; count < len; count++)
                 {
                     if (skinList[count].FrameIndex > end_frame)
@@ -1241,6 +1241,10 @@ namespace VMDSpectrum
                         end = count - 1;
                         break;
                     }
+                }
+                if (count == len)
+                {
+                    end = lastCount;
                 }
 
                 //分割

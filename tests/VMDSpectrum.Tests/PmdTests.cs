@@ -65,7 +65,11 @@ namespace VMDSpectrum.Tests
             File.WriteAllBytes(path, bytes);
 
             MMD_Pmd pmd = new MMD_Pmd();
-            pmd.FromFile(path);
+            // Another program may hold the file open for reading.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                pmd.FromFile(path);
+            }
             Assert.Equal("ミク", pmd.Header.ModelName);
             Assert.Equal("一行目\r\n二行目", pmd.Header.Comment);
             Assert.Equal(2f, pmd.VertexList[0].Position.Y);
