@@ -3,8 +3,6 @@ namespace CommonLib.MathProc
     using System;
     using System.Linq;
 
-    using double2 = System.Double;
-
 	/// <summary>
 	/// Radix-2 transform whose length must be a power of two; the stage count and the bit-reversal
 	/// table are both built from log2 of the length.
@@ -38,11 +36,11 @@ namespace CommonLib.MathProc
 			}
 		}
 		protected int m_length = 0;
-		public double2[] Real = null;
-		public double2[] Imag = null;
+		public double[] Real = null;
+		public double[] Imag = null;
 		protected int[] m_bitIndex = null;
-		protected double2[] m_cos = null;
-		protected double2[] m_sin = null;
+		protected double[] m_cos = null;
+		protected double[] m_sin = null;
 
 		/// <summary>
 		/// When true, the amplitude and phase outputs keep only the first half of the bins.
@@ -70,13 +68,13 @@ namespace CommonLib.MathProc
 			// out of the stage loop.
 			m_ex = (Int32)Math.Log( len, 2 );
 			m_bitIndex = new Int32[len];
-			m_sin = new double2[len];
-			m_cos = new double2[len];
-			Real = new double2[len];
-			Imag = new double2[len];
+			m_sin = new double[len];
+			m_cos = new double[len];
+			Real = new double[len];
+			Imag = new double[len];
 
-			const double2 pi = 2 * Math.PI;
-			double2 w = -pi / len;
+			const double pi = 2 * Math.PI;
+			double w = -pi / len;
 
 			Int32 i, j, k;
 			// ビット反転を配置する
@@ -94,14 +92,14 @@ namespace CommonLib.MathProc
 
 				// The twiddle angle is -2πi/N; the inverse flips the sign of the sine through flag
 				// instead of keeping a second table.
-				double2 d = w * i;
+				double d = w * i;
 				m_sin[i] = Math.Sin( d );
 				m_cos[i] = Math.Cos( d );
 			}
 		}
 
 
-		public void SetReal( double2[] data, Int32 len )
+		public void SetReal( double[] data, Int32 len )
 		{
 			len = Math.Min( len, m_length );
 
@@ -111,12 +109,12 @@ namespace CommonLib.MathProc
 			}
 		}
 
-		public void SetReal( double2[] data )
+		public void SetReal( double[] data )
 		{
 			SetReal( data, m_length );
 		}
 
-		public void SetImag( double2[] data, Int32 len )
+		public void SetImag( double[] data, Int32 len )
 		{
 			len = Math.Min( len, m_length );
 
@@ -126,17 +124,17 @@ namespace CommonLib.MathProc
 			}
 		}
 
-		public void SetImag( double2[] data )
+		public void SetImag( double[] data )
 		{
 			SetImag( data, m_length );
 		}
 
-		public void SetAmpPhase( double2[] amp, double2[] phase )
+		public void SetAmpPhase( double[] amp, double[] phase )
 		{
 			Int32 len = Math.Min( Math.Min( amp.Length, phase.Length ), m_length );
 			// Bins past the shorter input stay zero because these arrays start zeroed.
-			double2[] real = new double[m_length];
-			double2[] imag = new double[m_length];
+			double[] real = new double[m_length];
+			double[] imag = new double[m_length];
 
 			for( Int32 i = 0; i < len; i++ )
 			{
@@ -155,13 +153,13 @@ namespace CommonLib.MathProc
 			Translation( Real, Imag );
 		}
 
-		public void Translation( double2[] data )
+		public void Translation( double[] data )
 		{
-			double2[] img = new double[m_length];
+			double[] img = new double[m_length];
 			Translation( data, img );
 		}
 
-		public void Translation( double2[] real, double2[] imag )
+		public void Translation( double[] real, double[] imag )
 		{
 			Translation( real, imag, false );
 		}
@@ -171,13 +169,13 @@ namespace CommonLib.MathProc
 			TranslationInverse( Real, Imag );
 		}
 
-		public void TranslationInverse( double2[] data )
+		public void TranslationInverse( double[] data )
 		{
-			double2[] img = new double[m_length];
+			double[] img = new double[m_length];
 			TranslationInverse( data, img );
 		}
 
-		public void TranslationInverse( double2[] real, double2[] imag )
+		public void TranslationInverse( double[] real, double[] imag )
 		{
 			Translation( real, imag, true );
 		}
@@ -186,14 +184,14 @@ namespace CommonLib.MathProc
 		/// Decimation-in-frequency butterflies, then reorder by bit reversal. Both directions scale
 		/// by 1/sqrt(N), so a forward pass followed by an inverse pass gives the input back.
 		/// </summary>
-		protected void Translation( double2[] real, double2[] imag, Boolean invFlag )
+		protected void Translation( double[] real, double[] imag, Boolean invFlag )
 		{
 			Int32 i, j, k, d, n;
-			double2 x1, y1, x2, y2;
+			double x1, y1, x2, y2;
 
 			Int32 m = m_length;
 			Int32 delta = 1;
-			double2 flag = invFlag ? -1 : 1;
+			double flag = invFlag ? -1 : 1;
 
 			for( Int32 t = 0; t < m_ex; t++ )
 			{
@@ -234,9 +232,9 @@ namespace CommonLib.MathProc
 			}
 
 			// ビット反転を行って戻す
-			double2[] re = new double2[m_length], im = new double2[m_length];
+			double[] re = new double[m_length], im = new double[m_length];
 			// Symmetric 1/sqrt(N) scaling; with N = 1024 each output is multiplied by 1/32.
-			double2 sqrt = 1 / Math.Sqrt( m_length );
+			double sqrt = 1 / Math.Sqrt( m_length );
 			for( i = 0; i < m_length; i++ )
 			{
 				re[i] = real[m_bitIndex[i]] * sqrt;
@@ -249,16 +247,16 @@ namespace CommonLib.MathProc
 		}
 
 
-		public double2[] Absolute()
+		public double[] Absolute()
 		{
 			return Absolute( Real, Imag, AbsoluteHalfCut );
 		}
 
-		public static double2[] Absolute( double2[] real, double2[] imag, Boolean halfCut )
+		public static double[] Absolute( double[] real, double[] imag, Boolean halfCut )
 		{
 			Int32 len = Math.Min( real.Length, imag.Length );
 			Int32 len2 = halfCut ? len / 2 : len;
-			double2[] amp = new double2[len2];
+			double[] amp = new double[len2];
 
 			for( Int32 i = 0; i < len2; i++ )
 			{
@@ -268,16 +266,16 @@ namespace CommonLib.MathProc
 			return amp;
 		}
 
-		public double2[] Absolute2()
+		public double[] Absolute2()
 		{
 			return Absolute2( Real, Imag, AbsoluteHalfCut );
 		}
 
-		public static double2[] Absolute2( double2[] real, double2[] imag, Boolean halfCut )
+		public static double[] Absolute2( double[] real, double[] imag, Boolean halfCut )
 		{
 			Int32 len = Math.Min( real.Length, imag.Length );
 			Int32 len2 = halfCut ? len / 2 : len;
-			double2[] amp = new double2[len2];
+			double[] amp = new double[len2];
 
 			for( Int32 i = 0; i < len2; i++ )
 			{
@@ -289,10 +287,10 @@ namespace CommonLib.MathProc
 			return amp;
 		}
 
-		public static double2[] ConvertLogScale( double2[] src, double2 cf )
+		public static double[] ConvertLogScale( double[] src, double cf )
 		{
 			Int32 len = src.Length;
-			double2[] dst = new double2[len];
+			double[] dst = new double[len];
 
 			for( Int32 i = 0; i < len; i++ )
 			{
@@ -311,22 +309,22 @@ namespace CommonLib.MathProc
 			return dst;
 		}
 
-		public static double2[] ConvertLogScale( double2[] src )
+		public static double[] ConvertLogScale( double[] src )
 		{
 			// 20·log10 suits amplitudes; a power spectrum would need a factor of 10.
 			return ConvertLogScale( src, 20 );
 		}
 
-		public double2[] Phase()
+		public double[] Phase()
 		{
 			return Phase( Real, Imag, AbsoluteHalfCut );
 		}
 
-		public static double2[] Phase( double2[] real, double2[] imag, Boolean halfCut )
+		public static double[] Phase( double[] real, double[] imag, Boolean halfCut )
 		{
 			Int32 len = Math.Min( real.Length, imag.Length );
 			Int32 len2 = halfCut ? len / 2 : len;
-			double2[] amp = new double2[len2];
+			double[] amp = new double[len2];
 
 			for( Int32 i = 0; i < len2; i++ )
 			{
@@ -339,8 +337,8 @@ namespace CommonLib.MathProc
 		public void Mirroring()
 		{
 			Int32 len = Length / 2;
-			double2[] tmpReal = new double2[len];
-			double2[] tmpImag = new double2[len];
+			double[] tmpReal = new double[len];
+			double[] tmpImag = new double[len];
 
 			Array.Copy( Real, 0, tmpReal, 0, len );
 			Array.Copy( Imag, 0, tmpImag, 0, len );
@@ -351,17 +349,17 @@ namespace CommonLib.MathProc
 			Imag = CreateOriginMirrorData( tmpImag );
 		}
 
-		public double2[] GetWindowFunction( WindowFunctionType type )
+		public double[] GetWindowFunction( WindowFunctionType type )
 		{
 			return GetWindowFunction( type, m_length );
 		}
 
-		public static double2[] GetWindowFunction( WindowFunctionType type, Int32 length )
+		public static double[] GetWindowFunction( WindowFunctionType type, Int32 length )
 		{
-			double2[] wf = new double2[length];
+			double[] wf = new double[length];
 			// Uses N-1 in the divisor so the window is symmetric and both ends reach the same
 			// value. A length of 1 divides by zero.
-			double2 cf = 2 * Math.PI / (length - 1);
+			double cf = 2 * Math.PI / (length - 1);
 
 			switch( type )
 			{
@@ -390,7 +388,7 @@ namespace CommonLib.MathProc
 			return wf;
 		}
 
-		public static double2[] MultipleWindowFunc( double2[] src, double2[] windowFunc )
+		public static double[] MultipleWindowFunc( double[] src, double[] windowFunc )
 		{
 			Int32 len = src.Length;
 
@@ -403,10 +401,10 @@ namespace CommonLib.MathProc
 			return src;
 		}
 
-		public static double2[] MultipleWindowFunc( double2[] src, WindowFunctionType type )
+		public static double[] MultipleWindowFunc( double[] src, WindowFunctionType type )
 		{
 			Int32 len = src.Length;
-			double2[] wf = GetWindowFunction( type, len );
+			double[] wf = GetWindowFunction( type, len );
 
 			for( Int32 i = 0; i < len; i++ )
 			{
@@ -416,11 +414,11 @@ namespace CommonLib.MathProc
 			return src;
 		}
 
-		public static double2[] CreateMirrorData( double2[] src )
+		public static double[] CreateMirrorData( double[] src )
 		{
 			Int32 len = src.Length;
 			Int32 len2 = src.Length * 2;
-			double2[] dat = new double2[len2];
+			double[] dat = new double[len2];
 
 
 			for( Int32 i = 0; i < len - 1; i++ )
@@ -436,9 +434,9 @@ namespace CommonLib.MathProc
 			return dat;
 		}
 
-		public static double2[] CreateOriginMirrorData( double2[] src )
+		public static double[] CreateOriginMirrorData( double[] src )
 		{
-			double2[] dat = CreateMirrorData( src );
+			double[] dat = CreateMirrorData( src );
 
 			Int32 len = dat.Length;
 
@@ -450,19 +448,19 @@ namespace CommonLib.MathProc
 			return dat;
 		}
 
-		public double2[] LPF( double2[] src, double2 Fs, double2 Fc )
+		public double[] LPF( double[] src, double Fs, double Fc )
 		{
 			return LPF( src, Fs, Fc, this );
 		}
 
-		public static double2[] LPF( double2[] src, double2 Fs, double2 Fc, FFT fft )
+		public static double[] LPF( double[] src, double Fs, double Fc, FFT fft )
 		{
 			Int32 len = src.Length;
 			// Cutoff bin index; with Fs 44100, Fc 1000 and len 1024 it is 23.
 			Int32 m = (Int32)(Fc * len / Fs);
 			Int32 n = Math.Min( len - m, len - 1 );
 
-			fft.Translation( (double2[])src.Clone() );
+			fft.Translation( (double[])src.Clone() );
 			// Clears bins m through len-m, so the bins below the cutoff and their mirrored
 			// negative-frequency partners are kept.
 			for( Int32 i = m; i <= n; i++ )
@@ -472,21 +470,21 @@ namespace CommonLib.MathProc
 			}
 			fft.TranslationInverse();
 
-			return (double2[])fft.Real.Clone();
+			return (double[])fft.Real.Clone();
 		}
 
-		public double2[] HPF( double2[] src, double2 Fs, double2 Fc )
+		public double[] HPF( double[] src, double Fs, double Fc )
 		{
 			return HPF( src, Fs, Fc, this );
 		}
 
-		public static double2[] HPF( double2[] src, double2 Fs, double2 Fc, FFT fft )
+		public static double[] HPF( double[] src, double Fs, double Fc, FFT fft )
 		{
 			Int32 len = src.Length;
 			Int32 m = (Int32)(Fc * len / Fs);
 			Int32 n = len - m;
 
-			fft.Translation( (double2[])src.Clone() );
+			fft.Translation( (double[])src.Clone() );
 			// Clears DC up to bin m and their mirrored top bins, so only the middle band stays.
 			for( Int32 i = 0; i <= m; i++ )
 			{
@@ -502,7 +500,7 @@ namespace CommonLib.MathProc
 
 			fft.TranslationInverse();
 
-			return (double2[])fft.Real.Clone();
+			return (double[])fft.Real.Clone();
 		}
 
 
@@ -516,7 +514,7 @@ namespace CommonLib.MathProc
 
 		******************************************************/
 
-		public static double2[] AutoCorrelation( double2[] src, Boolean normalize, FFT fft2 )
+		public static double[] AutoCorrelation( double[] src, Boolean normalize, FFT fft2 )
 		{
 			/*
 
@@ -530,7 +528,7 @@ namespace CommonLib.MathProc
 			// Zero-padding to twice the length turns the circular correlation into a linear one
 			// for lags below len.
 			Int32 len2 = len * 2;
-			double2[] tmp;
+			double[] tmp;
 
 
 
@@ -543,7 +541,7 @@ namespace CommonLib.MathProc
 
 
 
-			tmp = new double2[len2];
+			tmp = new double[len2];
 
 
 
@@ -557,7 +555,7 @@ namespace CommonLib.MathProc
 			fft2.AbsoluteHalfCut = false;
 			fft2.TranslationInverse( fft2.Absolute2() );
 
-			double2[] ret = new double[len];
+			double[] ret = new double[len];
 			for( Int32 i = 0; i < len; i++ )
 				// ここの符号は負だったり正だったり
 				ret[i] = fft2.Real[i];
@@ -567,7 +565,7 @@ namespace CommonLib.MathProc
 
 				//   正規化を行う
 
-				double2 inv = 1 / ret[0];
+				double inv = 1 / ret[0];
 
 				for( Int32 i = 0; i < len; i++ )
 
@@ -583,7 +581,7 @@ namespace CommonLib.MathProc
 
 
 
-		public static double2[] AutoCorrelation_Periodic( double2[] src, Boolean normalize, FFT fft )
+		public static double[] AutoCorrelation_Periodic( double[] src, Boolean normalize, FFT fft )
 		{
 			Int32 len = src.Length;
 
@@ -597,11 +595,11 @@ namespace CommonLib.MathProc
 			 * ifft( |fft(x(n))|^2 ) でよいようだ。
 
 			 */
-			fft.Translation( (double2[])src.Clone() );
+			fft.Translation( (double[])src.Clone() );
 			fft.AbsoluteHalfCut = false;
 			fft.TranslationInverse( fft.Absolute2() );
 
-			double2[] ret = new double2[len];
+			double[] ret = new double[len];
 			for( Int32 i = 0; i < len; i++ )
 				// ここの符号は負だったり正だったり
 				ret[i] = fft.Real[i];
@@ -609,7 +607,7 @@ namespace CommonLib.MathProc
 			if( normalize )
 			{
 				//   正規化を行う
-				double2 inv = 1 / ret[0];
+				double inv = 1 / ret[0];
 
 				for( Int32 i = 0; i < len; i++ )
 					ret[i] *= inv;
@@ -632,7 +630,7 @@ namespace CommonLib.MathProc
 
 		 ******************************************************/
 
-		public static double2[] WaveCrossing( double2[] src, Int32 fftSize, Int32 moveSize )
+		public static double[] WaveCrossing( double[] src, Int32 fftSize, Int32 moveSize )
 		{
 
 			Int32 sl = src.Length;
@@ -647,9 +645,9 @@ namespace CommonLib.MathProc
 			// through unchanged.
 			Int32 end = moveSize * (sl / moveSize);
 
-			double2[] a = new double2[fftSize];
+			double[] a = new double[fftSize];
 
-			double2[] b = new double2[fftSize];
+			double[] b = new double[fftSize];
 
 
 
@@ -672,13 +670,13 @@ namespace CommonLib.MathProc
 			FFT fft = new FFT( fftSize );
 			fft.AbsoluteHalfCut = false;
 
-			fft.Translation( (double2[])a.Clone() );
+			fft.Translation( (double[])a.Clone() );
 
-			double2[] ar = fft.Absolute();
+			double[] ar = fft.Absolute();
 
-			fft.Translation( (double2[])b.Clone() );
+			fft.Translation( (double[])b.Clone() );
 
-			double2[] br = fft.Absolute();
+			double[] br = fft.Absolute();
 
 
 
@@ -687,11 +685,11 @@ namespace CommonLib.MathProc
 
 
 
-			double2 x, y, y2;
+			double x, y, y2;
 
 			LinearInterpolation[] li = new LinearInterpolation[fftSize];
 
-			double2 x0, xe;
+			double x0, xe;
 
 			x0 = 0;
 
@@ -710,13 +708,13 @@ namespace CommonLib.MathProc
 
 			}
 
-			double2[] ret = new double[sl];
+			double[] ret = new double[sl];
 
 			Int32 ioff = 0;
 
-			double2[] ft = new double2[fftSize];
+			double[] ft = new double[fftSize];
 
-			double2[] wf = fft.GetWindowFunction( FFT.WindowFunctionType.Hunning );
+			double[] wf = fft.GetWindowFunction( FFT.WindowFunctionType.Hunning );
 
 			for( Int32 j = 0; j < count; j++ )
 			{
@@ -733,7 +731,7 @@ namespace CommonLib.MathProc
 				// Only magnitudes are used, so every frame is rebuilt with zero phase.
 				fft.TranslationInverse( ft );
 
-				double2[] tmp = MultipleWindowFunc( (double2[])fft.Real.Clone(), wf );
+				double[] tmp = MultipleWindowFunc( (double[])fft.Real.Clone(), wf );
 
 				for( i = 0; i < fftSize; i++ )
 				{
