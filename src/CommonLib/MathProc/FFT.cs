@@ -73,8 +73,8 @@ namespace CommonLib.MathProc
 			Real = new double[len];
 			Imag = new double[len];
 
-			const double pi = 2 * Math.PI;
-			double w = -pi / len;
+			const double twoPi = 2 * Math.PI;
+			double w = -twoPi / len;
 
 			Int32 i, j, k;
 			// ビット反転を配置する
@@ -234,11 +234,11 @@ namespace CommonLib.MathProc
 			// ビット反転を行って戻す
 			double[] re = new double[m_length], im = new double[m_length];
 			// Symmetric 1/sqrt(N) scaling; with N = 1024 each output is multiplied by 1/32.
-			double sqrt = 1 / Math.Sqrt( m_length );
+			double scale = 1 / Math.Sqrt( m_length );
 			for( i = 0; i < m_length; i++ )
 			{
-				re[i] = real[m_bitIndex[i]] * sqrt;
-				im[i] = imag[m_bitIndex[i]] * sqrt;
+				re[i] = real[m_bitIndex[i]] * scale;
+				im[i] = imag[m_bitIndex[i]] * scale;
 			}
 			// Real and Imag are replaced with new arrays, so references taken before the transform
 			// keep the old data.
@@ -324,14 +324,14 @@ namespace CommonLib.MathProc
 		{
 			Int32 len = Math.Min( real.Length, imag.Length );
 			Int32 len2 = halfCut ? len / 2 : len;
-			double[] amp = new double[len2];
+			double[] phase = new double[len2];
 
 			for( Int32 i = 0; i < len2; i++ )
 			{
-				amp[i] = Math.Atan2( imag[i], real[i] );
+				phase[i] = Math.Atan2( imag[i], real[i] );
 			}
 
-			return amp;
+			return phase;
 		}
 
 		public void Mirroring()
@@ -693,7 +693,7 @@ namespace CommonLib.MathProc
 
 			x0 = 0;
 
-			xe = (double)(count - 1);
+			xe = count - 1;
 
 			for( i = 0; i < fftSize; i++ )
 			{
