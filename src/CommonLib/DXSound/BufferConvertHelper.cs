@@ -157,7 +157,7 @@ namespace CommonLib.DXSound
             for (int i = 0; i < len; i++)
             {
                 // byte型　 [0, 255] -> [-1, 1]
-                output[i] = ((double)(data[i] - byte.MaxValue / 2)) * coef;
+                output[i] = (data[i] - byte.MaxValue / 2) * coef;
             }
             return output;
         }
@@ -172,7 +172,7 @@ namespace CommonLib.DXSound
             for (int i = 0; i < len; i++)
             {
                 // byte型　 [0, 255] -> [-1, 1]
-                dst[i] = ((double)(src[i] - byte.MaxValue / 2)) * coef;
+                dst[i] = (src[i] - byte.MaxValue / 2) * coef;
             }
             return dst;
         }
@@ -188,7 +188,7 @@ namespace CommonLib.DXSound
             for (int i = 0; i < len; i++)
             {
                 // short型　[-32768, 32767] -> [-1, 1]
-                output[i] = (double)(data[i] * coef);
+                output[i] = data[i] * coef;
             }
             return output;
         }
@@ -203,7 +203,7 @@ namespace CommonLib.DXSound
             for (int i = 0; i < len; i++)
             {
                 // short型　[-32768, 32767] -> [-1, 1]
-                dst[i] = (double)(src[i] * coef);
+                dst[i] = src[i] * coef;
             }
             return dst;
         }
@@ -216,7 +216,7 @@ namespace CommonLib.DXSound
         {
             int len = buf.Length;
             short[] result = new short[len];
-            const double coef = (double)short.MaxValue;
+            const double coef = short.MaxValue;
 
             for (int i = 0; i < len; i++)
             {
@@ -230,7 +230,7 @@ namespace CommonLib.DXSound
         {
             int len = left.Length * 2;
             short[] result = new short[len];
-            const double coef = (double)short.MaxValue;
+            const double coef = short.MaxValue;
 
             // Output is interleaved; right must have at least left.Length entries.
             for (int i = 0; i < len; i += 2)
