@@ -227,21 +227,21 @@ namespace CommonLib.DXSound
             // セカンダリバッファからのポジション計算のために1サンプルあたりのバイト数を求める
             int begin = beginPosition * this.UnitByteSize;
 
-            byte[] data1 = null;
-            short[] data2 = null;
+            byte[] byteData = null;
+            short[] shortData = null;
 
             switch (BufferConvertHelper.GetBufferType(this.m_buf))
             {
                 case BufferConvertHelper.BufferType.ByteMonaural:
                     // For 8-bit the read length is in bytes, so length bytes equal length mono
                     // frames. Stereo reads twice as many.
-                    data1 = (byte[])this.m_buf.Read(begin, typeof(byte), LockFlag.None, length);
-                    BufferConvertHelper.NormalizeBytes(BufferConvertHelper.ConvertByteMonaural(data1).Data, ref buffer);
+                    byteData = (byte[])this.m_buf.Read(begin, typeof(byte), LockFlag.None, length);
+                    BufferConvertHelper.NormalizeBytes(BufferConvertHelper.ConvertByteMonaural(byteData).Data, ref buffer);
                     break;
 
                 case BufferConvertHelper.BufferType.ByteStereo:
-                    data1 = (byte[])this.m_buf.Read(begin, typeof(byte), LockFlag.None, length * 2);
-                    BufferConvertHelper.ByteStereo byteStero = BufferConvertHelper.ConvertByteStereo(data1);
+                    byteData = (byte[])this.m_buf.Read(begin, typeof(byte), LockFlag.None, length * 2);
+                    BufferConvertHelper.ByteStereo byteStero = BufferConvertHelper.ConvertByteStereo(byteData);
                     BufferConvertHelper.NormalizeBytes(byteStero.Left, ref left);
                     BufferConvertHelper.NormalizeBytes(byteStero.Right, ref right);
 
@@ -256,13 +256,13 @@ namespace CommonLib.DXSound
                 case BufferConvertHelper.BufferType.ShortMonaural:
                     // For 16-bit the read is typed as short, so the count is in samples, not
                     // bytes.
-                    data2 = (short[])this.m_buf.Read(begin, typeof(short), LockFlag.None, length);
-                    BufferConvertHelper.NormalizeShorts(BufferConvertHelper.ConvertShortMonaural(data2).Data, ref buffer);
+                    shortData = (short[])this.m_buf.Read(begin, typeof(short), LockFlag.None, length);
+                    BufferConvertHelper.NormalizeShorts(BufferConvertHelper.ConvertShortMonaural(shortData).Data, ref buffer);
                     break;
 
                 case BufferConvertHelper.BufferType.ShortStereo:
-                    data2 = (short[])this.m_buf.Read(begin, typeof(short), LockFlag.None, length * 2);
-                    BufferConvertHelper.ShortStereo shortStero = BufferConvertHelper.ConvertShortStereo(data2);
+                    shortData = (short[])this.m_buf.Read(begin, typeof(short), LockFlag.None, length * 2);
+                    BufferConvertHelper.ShortStereo shortStero = BufferConvertHelper.ConvertShortStereo(shortData);
                     BufferConvertHelper.NormalizeShorts(shortStero.Left, ref left);
                     BufferConvertHelper.NormalizeShorts(shortStero.Right, ref right);
 
