@@ -34,20 +34,20 @@ namespace CommonLib.DXSound
 
             int dataCount = m_waveData.Length;
             int maxWavePos = m_waveData.Length - 1;
-            double cubicCoef = 1.0 / maxWavePos;
+            double step = 1.0 / maxWavePos;
             m_x = new double[dataCount];
             for (int i = 0; i < dataCount; i++)
             {
                 // The sample positions run evenly from 0 to 1 inclusive; with 5 samples they are
                 // 0, 0.25, 0.5, 0.75 and 1.
-                m_x[i] = cubicCoef * i;
+                m_x[i] = step * i;
             }
             m_cf = new double[dataCount];
             for (int i = 0; i < maxWavePos; i++)
             {
                 // m_cf[i] is the slope from sample i to i+1. The last slope is 0, so a phase of
                 // exactly 1 returns the last sample.
-                m_cf[i] = (m_waveData[i + 1] - m_waveData[i]) / cubicCoef;
+                m_cf[i] = (m_waveData[i + 1] - m_waveData[i]) / step;
             }
             m_cf[maxWavePos] = 0;
         }

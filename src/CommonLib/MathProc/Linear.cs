@@ -55,9 +55,9 @@ namespace CommonLib.MathProc {
 			int n = v.Length;
 			double[] x = new double[n];
 			// Spreads the samples evenly over 0..1, e.g. 3 values give x = 0, 0.5, 1.
-			double _x = 1.0 / (n - 1);
+			double dif = 1.0 / (n - 1);
 			for (int i = 0; i < n; i++) {
-				x[i] = _x * i;
+				x[i] = dif * i;
 			}
 			Set( x, v );
 		}
