@@ -1030,11 +1030,10 @@ namespace VMDSpectrum
         /// <param name="max"></param>
         protected void ChangeNonLogRange(ref double min, ref double max)
         {
-            // This converts decibels to amplitude as 10^(dB/20). DefaultRangeMax is used here as
-            // the base 10, so it is not a range value in this step. For example, -30 dB becomes
-            // about 0.0316 and 10 dB becomes about 3.16.
-            min = Math.Pow(DefaultRangeMax, min / 20);
-            max = Math.Pow(DefaultRangeMax, max / 20);
+            // This converts decibels to amplitude as 10^(dB/20). For example, -30 dB becomes about
+            // 0.0316 and 10 dB becomes about 3.16.
+            min = Math.Pow(10, min / 20);
+            max = Math.Pow(10, max / 20);
         }
 
         protected void CreateBandSpectrumList()
