@@ -1098,7 +1098,7 @@ namespace VMDSpectrum
             // This gives the samples between analysed frames at 30 fps. With the default skip of 2
             // at 44100 Hz, it is 44100*3/30 = 4410 samples. The value stays a double so that rates
             // not divisible by fps do not drift when summed.
-            return fs * (frameSkip + 1) / (double)fps;
+            return fs * (frameSkip + 1) / fps;
         }
 
 
@@ -1161,11 +1161,11 @@ namespace VMDSpectrum
                     //範囲外のもの
                     if (val <= m_rangeMin)
                     {
-                        skin.Value = (float)0.0f;
+                        skin.Value = 0.0f;
                     }
                     else if (m_rangeMax <= val)
                     {
-                        skin.Value = (float)1.0f;
+                        skin.Value = 1.0f;
                     }
                     else
                     {
