@@ -11,10 +11,10 @@ namespace PMDEditor
     class MMD_Skin : BytesConvert
     {
         /// <summary>
-        /// Must match the length of m_name, which is allocated with a literal 20.
+        /// The length of m_name.
         /// </summary>
         private const int NameBytes = 20;
-        protected byte[] m_name = new byte[20];
+        protected byte[] m_name = new byte[NameBytes];
         public string Name
         {
             get { return BytesStringProc.GetString(m_name, 0); }
