@@ -188,7 +188,6 @@ namespace PMDEditor
         {
             int index = startIndex;
             int count = 0;
-            List<byte> list = new List<byte>();
             // The header has a fixed size of 3 + 4 + 20 + 256 = 283 bytes, so the vertex count
             // always starts at startIndex + 283.
             Header.FromBytes(bytes, index);
@@ -477,9 +476,9 @@ namespace PMDEditor
         public byte[] ToBytes()
         {
             List<byte> bytes = new List<byte>();
-            bytes.AddRange(BitConverter.GetBytes((float)X));
-            bytes.AddRange(BitConverter.GetBytes((float)Y));
-            bytes.AddRange(BitConverter.GetBytes((float)Z));
+            bytes.AddRange(BitConverter.GetBytes(X));
+            bytes.AddRange(BitConverter.GetBytes(Y));
+            bytes.AddRange(BitConverter.GetBytes(Z));
             return bytes.ToArray();
         }
 
