@@ -181,7 +181,7 @@ namespace CommonLib.DXSound
         public int PlayPosition
         {
             // Returns the play cursor in bytes, not samples; the write cursor is discarded.
-            get { int pos1, pos2; this.Buffer.GetCurrentPosition(out pos1, out pos2); return pos1; }
+            get { int playPosition, writePosition; this.Buffer.GetCurrentPosition(out playPosition, out writePosition); return playPosition; }
         }
 
         #region ファイル出力
